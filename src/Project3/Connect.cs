@@ -176,7 +176,7 @@ namespace ABDAddin{
 				if(commandName == "ABDAddin.Connect.ProjectsGraphs")
 				{
 					handled = true;
-					ABDAddinMainClass abd=new ABDAddinMainClass();
+					ABDAddinMainClass abd=new ABDAddinMainClass((DTE)applicationObject);
 					abd.generateProjectsGraphs();
 					return;
 				}
@@ -191,7 +191,7 @@ namespace ABDAddin{
 
 					UIHierarchyItem selectedItem = (UIHierarchyItem)(selectedItems.GetValue(selectedItems.GetLowerBound(0)));
 					Project selectedProject = (Project)(selectedItem.Object);
-					ABDAddinMainClass abd=new ABDAddinMainClass();
+					ABDAddinMainClass abd=new ABDAddinMainClass((DTE)applicationObject);
 					abd.generateProjectGraph(selectedProject);
 				}
 
@@ -203,7 +203,7 @@ namespace ABDAddin{
 					if (selectedProject==null)
 						return;
 
-					ABDAddinMainClass abd=new ABDAddinMainClass();
+					ABDAddinMainClass abd=new ABDAddinMainClass((DTE)applicationObject);
 					abd.generateProjectGraph(selectedProject);
 				}
 
@@ -211,7 +211,7 @@ namespace ABDAddin{
 				if(commandName == "ABDAddin.Connect.SolutionGraph")
 				{
 					handled = true;
-					ABDAddinMainClass abd=new ABDAddinMainClass();
+					ABDAddinMainClass abd=new ABDAddinMainClass((DTE)applicationObject);
 					abd.generateSolutionGraph();
 					return;
 				}
@@ -220,7 +220,7 @@ namespace ABDAddin{
 				if(commandName == "ABDAddin.Connect.SetDependencies")
 				{
 					handled = true;
-					ABDAddinMainClass abd=new ABDAddinMainClass();
+					ABDAddinMainClass abd=new ABDAddinMainClass((DTE)applicationObject);
 					abd.setBuildDependencies();
 					return;
 				}

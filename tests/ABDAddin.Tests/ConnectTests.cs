@@ -2,40 +2,68 @@ namespace ABDAddin.Tests
 {
 	using System;
 	using System.Collections.Generic;
+	using System.IO;
+	using System.Linq;
+	using DevEnv;
 	using EnvDTE;
 	using Extensibility;
 	using Microsoft.Office.Core;
 	using Xunit;
 
-	public class ConnectTests
+	/// <summary>The add-in's jobs, on a copy of example/Demo.sln with a project that isn't C++ beside its own, loaded as the start does.</summary>
+	public class ConnectTests : IDisposable
 	{
-		static readonly string[] CommandNames = { "SetDependencies", "ProjectsGraphs", "SingleProjectGraphExplorer", "SingleProjectGraphClassView", "SolutionGraph" };
+		readonly string folder = Path.Combine(Path.GetTempPath(), "ABDAddin.Tests." + Guid.NewGuid().ToString("N"));
+		readonly DTE dte;
+		readonly Connect connect;
 
-		static List<string> Captions(CommandBar bar)
+		public ConnectTests()
 		{
-			List<string> captions = new List<string>();
-			foreach (CommandBarControl control in bar.Controls)
-				captions.Add(control.Caption);
-			return captions;
+			string example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example");
+			foreach (string file in Directory.GetFiles(example, "*", SearchOption.AllDirectories))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(folder + file.Substring(example.Length)));
+				File.Copy(file, folder + file.Substring(example.Length));
+			}
+			Options.Set();
+			dte = Host.Open(Path.Combine(folder, "Demo.sln"));
+			Project web = new Project();
+			web.Name = "Web";
+			web.UniqueName = @"Web\Web.csproj";
+			Host.AddProject(dte.Solution, web);
+			connect = Host.Load(dte);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		static string[] Captions(CommandBar bar)
+		{
+			return bar.Controls.Cast<CommandBarControl>().Select(control => control.Caption).ToArray();
+		}
+
+		string[] Required(string project)
+		{
+			return dte.Solution.SolutionBuild.BuildDependencies.Find(d => d.Project.Name == project).RequiredProjects.Select(p => p.UniqueName).ToArray();
+		}
+
+		static string[] Files(string where, params string[] extensions)
+		{
+			return Directory.GetFiles(where).Where(f => extensions.Length == 0 || extensions.Contains(Path.GetExtension(f))).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+		}
+
+		string[] Graphs()
+		{
+			return Files(folder, ".png", ".html");
 		}
 
 		[Fact]
 		public void LoadingMakesTheCommandsAndMenusAndUnloadingRemovesThem()
 		{
-			DTE dte = new DTE();
-			foreach (string bar in new[] { "Tools", "Solution", "Project", "Class View Project" })
-				dte.CommandBars.Add(bar);
-			Connect connect = new Connect();
-			AddIn addIn = new AddIn();
-			addIn.ProgID = "ABDAddin.Connect";
-			Array custom = new object[0];
-
-			connect.OnConnection(dte, ext_ConnectMode.ext_cm_Startup, addIn, ref custom);
-
-			List<string> names = new List<string>();
-			foreach (Command command in dte.Commands)
-				names.Add(command.Name);
-			Assert.Equal(Array.ConvertAll(CommandNames, name => "ABDAddin.Connect." + name), names);
+			string[] names = { "SetDependencies", "ProjectsGraphs", "SingleProjectGraphExplorer", "SingleProjectGraphClassView", "SolutionGraph" };
+			Assert.Equal(names.Select(name => "ABDAddin.Connect." + name), dte.Commands.Cast<Command>().Select(command => command.Name));
 			string[] menu = { "Set Build Dependencies", "ABD Projects Graphs", "ABD Sln Graph" };
 			CommandBarPopup tools = Assert.IsType<CommandBarPopup>(Assert.Single(dte.CommandBars["Tools"].Controls));
 			Assert.Equal("ABD Add-in...", tools.Caption);
@@ -49,14 +77,91 @@ namespace ABDAddin.Tests
 			{
 				vsCommandStatus status = 0;
 				object text = null;
-				connect.QueryStatus(name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
+				connect.QueryStatus("ABDAddin.Connect." + name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
 				Assert.Equal(vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported, status);
 			}
 
+			Array custom = new object[0];
 			connect.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
 
 			Assert.Empty(dte.Commands);
 			Assert.Empty(dte.CommandBars["Project"].Controls);
+		}
+
+		[Fact]
+		public void SetDependenciesSetsTheDirectProjectDependenciesInPlaceOfTheOldOnes()
+		{
+			dte.Solution.SolutionBuild.BuildDependencies.Item(1).AddProject(@"Zip\Zip.vcproj");
+
+			Host.Run(connect, "SetDependencies");
+
+			Assert.Equal(new[] { @"Util\Util.vcproj" }, Required("App"));
+			Assert.Equal(new[] { @"Core\Core.vcproj" }, Required("Util"));
+			Assert.Empty(Required("Core"));
+		}
+
+		[Theory]
+		[InlineData("False")]
+		[InlineData("True")]
+		public void ProjectsGraphsDrawsEachCppProjectWithALinkerAndItsPageWhereTheOptionSaysSo(string pages)
+		{
+			Options.Set("ProjectsGraphs", pages);
+
+			Host.Run(connect, "ProjectsGraphs");
+
+			string[] projects = { "App", "Util", "Core" };
+			string[] graphs = projects.SelectMany(p => new[] { p + "_ExtLibGraph.png", p + "_RequiredBy.png" }).ToArray();
+			string[] html = pages == "True" ? projects.Select(p => p + "_ExtLibGraph.html").ToArray() : new string[0];
+			Assert.Equal(graphs.Concat(html).OrderBy(f => f, StringComparer.Ordinal), Graphs());
+			Assert.Equal(html.Select(f => Path.Combine(folder, f)), dte.ItemOperations.Navigated);
+		}
+
+		[Theory]
+		[InlineData("SingleProjectGraphExplorer")]
+		[InlineData("SingleProjectGraphClassView")]
+		public void ProjectGraphDrawsTheSelectedProjectOnly(string command)
+		{
+			Host.Select(dte, "Util");
+
+			Host.Run(connect, command);
+
+			Assert.Equal(new[] { "Util_ExtLibGraph.html", "Util_ExtLibGraph.png", "Util_RequiredBy.png" }, Graphs());
+			Assert.Equal(new[] { Path.Combine(folder, "Util_ExtLibGraph.html") }, dte.ItemOperations.Navigated);
+		}
+
+		[Fact]
+		public void SolutionGraphDrawsTheDirectProjectDependencies()
+		{
+			Host.Run(connect, "SolutionGraph");
+
+			Assert.Equal(new[] { "Demo_sln.html", "Demo_sln.png" }, Graphs());
+			Assert.Equal(new[] { Path.Combine(folder, "Demo_sln.html") }, dte.ItemOperations.Navigated);
+			string graph = File.ReadAllText(Path.Combine(folder, "fullgraph.txt"));
+			Assert.Contains("App -> Util", graph);
+			Assert.Contains("Util -> Core", graph);
+			Assert.DoesNotContain("App -> Core", graph);
+		}
+
+		[Fact]
+		public void ConfigurationOptionPicksWhoseLibrariesAreRead()
+		{
+			Options.Set("Configuration", "Debug|Win32");
+
+			Host.Run(connect, "SetDependencies");
+
+			Assert.Equal(new[] { @"Core\Core.vcproj" }, Required("App"));
+		}
+
+		[Fact]
+		public void OutputPathOptionPutsEveryFileThere()
+		{
+			string output = Directory.CreateDirectory(Path.Combine(folder, "graphs")).FullName;
+			Options.Set("OutputPath", output);
+
+			Host.Run(connect, "SolutionGraph");
+
+			Assert.Equal(new[] { "Demo_sln.html", "Demo_sln.png", "fullgraph.txt", "lib.txt" }, Files(output));
+			Assert.Equal(new[] { "Demo.sln" }, Files(folder));
 		}
 	}
 }

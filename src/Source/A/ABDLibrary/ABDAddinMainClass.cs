@@ -19,6 +19,14 @@ namespace ABDAddin
 		EnvDTE.DTE dte=null; //the application class
 
 		/// <summary>
+		/// Works on the application that loaded the add-in.
+		/// </summary>
+		public ABDAddinMainClass(EnvDTE.DTE dte)
+		{
+			this.dte = dte;
+		}
+
+		/// <summary>
 		/// Generate the graphics for the dependency tree.
 		/// </summary>
 		public void generateProjectsGraphs()
@@ -164,27 +172,17 @@ namespace ABDAddin
 		/// </summary>
 		private void processDependencies()
 		{
-			try
-			{
-				dte = (DTE) System.Runtime.InteropServices.Marshal.GetActiveObject(
-					"VisualStudio.DTE.7.1");
-			}
-			catch (System.Runtime.InteropServices.COMException)
-			{
-				return;
-			}
-
 			string regOutputPath=RegistryData.getLocalMachineRegistryValue( 
 				@"SOFTWARE\Microsoft\VisualStudio\7.1\AddIns\ABDAddin.Connect\Options\Addins\ABDAddin",
 				"OutputPath","{SolutionPath}");
 
 			if (regOutputPath=="{SolutionPath}")
 			{
-				full_path = System.IO.Path.GetDirectoryName(dte.Solution.FullName) + @"\";
+				full_path = System.IO.Path.GetDirectoryName(dte.Solution.FullName) + System.IO.Path.DirectorySeparatorChar;
 			}
 			else
 			{
-				full_path=regOutputPath+@"\";
+				full_path=regOutputPath+System.IO.Path.DirectorySeparatorChar;
 			}
 
 			StreamWriter LibFile;

@@ -375,16 +375,6 @@ namespace ABDAddin
 
 		public void processExtendedGraph(string full_path)
 		{
-			try
-			{
-				DTE dte = (DTE) System.Runtime.InteropServices.Marshal.GetActiveObject(
-					"VisualStudio.DTE.7.1");
-			}
-			catch (System.Runtime.InteropServices.COMException)
-			{
-				return;
-			}
-
 			StreamWriter GraphFile;
 
 			string full_filename = full_path + "libgraph2.txt";
@@ -490,16 +480,6 @@ namespace ABDAddin
 
 		public void processParentGraph(string full_path)
 		{
-			try
-			{
-				DTE dte = (DTE)System.Runtime.InteropServices.Marshal.GetActiveObject(
-					"VisualStudio.DTE.7.1");
-			}
-			catch (System.Runtime.InteropServices.COMException)
-			{
-				return;
-			}
-
 			StreamWriter GraphFile;
 
 			string full_filename = full_path + "libgraph2.txt";
