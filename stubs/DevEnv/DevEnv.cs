@@ -102,14 +102,15 @@ namespace DevEnv
 				VCConfiguration configuration = new VCConfiguration();
 				foreach (XmlElement tool in configurationElement.SelectNodes("Tool"))
 				{
-					object item = tool.GetAttribute("Name"); // a tool that the add-in doesn't read
-					if (tool.GetAttribute("Name") == "VCLinkerTool")
+					string name = tool.GetAttribute("Name");
+					object item = name; // a tool that the add-in doesn't read
+					if (name == "VCLinkerTool")
 					{
 						VCLinkerTool linker = new VCLinkerTool();
 						linker.AdditionalDependencies = tool.GetAttribute("AdditionalDependencies");
 						item = linker;
 					}
-					configuration.Tools.Items[tool.GetAttribute("Name")] = item;
+					configuration.Tools.Items[name] = item;
 				}
 				project.Configurations.Items[configurationElement.GetAttribute("Name")] = configuration;
 			}
