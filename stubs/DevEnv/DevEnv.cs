@@ -143,15 +143,20 @@ namespace DevEnv
 		public static void Select(DTE dte, string name)
 		{
 			Project project = dte.Solution.Projects.Find(delegate(Project p) { return p.Name == name; });
+			UIHierarchy explorer = (UIHierarchy)dte.Windows.Item(SolutionExplorer).Object;
+			Window classView = dte.Windows.Item(ClassView);
+			explorer.SelectedItems = new UIHierarchyItem[0];
+			classView.ContextAttributes.Clear();
+			if (project == null)
+				return;
+
 			UIHierarchyItem item = new UIHierarchyItem();
 			item.Object = project;
-			((UIHierarchy)dte.Windows.Item(SolutionExplorer).Object).SelectedItems = project == null ? new UIHierarchyItem[0] : new UIHierarchyItem[] { item };
+			explorer.SelectedItems = new UIHierarchyItem[] { item };
 			ContextAttribute keyword = new ContextAttribute();
 			keyword.Name = "Keyword";
 			keyword.Values = new object[] { name };
-			dte.Windows.Item(ClassView).ContextAttributes.Clear();
-			if (project != null)
-				dte.Windows.Item(ClassView).ContextAttributes.Add(keyword);
+			classView.ContextAttributes.Add(keyword);
 		}
 
 		/// <summary>Runs the add-in's command as the host does: Exec only where QueryStatus says that it is enabled.</summary>

@@ -1,7 +1,6 @@
 namespace ABDAddin.Tests
 {
 	using System;
-	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using DevEnv;
@@ -22,8 +21,9 @@ namespace ABDAddin.Tests
 			string example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example");
 			foreach (string file in Directory.GetFiles(example, "*", SearchOption.AllDirectories))
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(folder + file.Substring(example.Length)));
-				File.Copy(file, folder + file.Substring(example.Length));
+				string copy = folder + file.Substring(example.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
 			}
 			Options.Set();
 			dte = Host.Open(Path.Combine(folder, "Demo.sln"));
