@@ -13,6 +13,7 @@ namespace ABDAddin{
 		private _DTE applicationObject;
 		private AddIn addInInstance;
 		private CommandBar cmbABD;
+		private CommandBar cmbSolution;
 
 		public Connect()
 		{
@@ -66,7 +67,7 @@ namespace ABDAddin{
 						//juste après Solution
 						//Creation d'un menu local à la solution
 						CommandBar oSolutionBar = commandBars["Solution"];
-						CommandBar oSolutionMenuBar= (CommandBar)commands.AddCommandBar("ABD Add-in...", vsCommandBarType.vsCommandBarTypeMenu, oSolutionBar, oSolutionBar.Controls.Count+1);
+						CommandBar oSolutionMenuBar= cmbSolution= (CommandBar)commands.AddCommandBar("ABD Add-in...", vsCommandBarType.vsCommandBarTypeMenu, oSolutionBar, oSolutionBar.Controls.Count+1);
 						cmdSetDependencies.AddControl(oSolutionMenuBar, oSolutionMenuBar.Controls.Count+1);
 						cmdSolutionGraph.AddControl(oSolutionMenuBar, oSolutionMenuBar.Controls.Count+1);
 						cmdProjectsGraphs.AddControl(oSolutionMenuBar, oSolutionMenuBar.Controls.Count+1);
@@ -116,6 +117,11 @@ namespace ABDAddin{
 			foreach(Command cmd in  applicationObject.Commands)
 				if ((cmd.Name!=null) && cmd.Name.StartsWith("ABDAddin"))
 					cmd.Delete();
+			if (cmbSolution!=null)
+			{
+				applicationObject.Commands.RemoveCommandBar(cmbSolution);
+				cmbSolution=null;
+			}
 		}
         
 		/// <summary>Implements the OnAddInsUpdate method of the IDTExtensibility2 interface. Receives notification when the collection of Add-ins has changed.</summary>

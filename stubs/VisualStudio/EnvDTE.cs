@@ -77,6 +77,7 @@ namespace EnvDTE
 	public class Commands : IEnumerable
 	{
 		private readonly List<Command> commands = new List<Command>();
+		private readonly Dictionary<CommandBar, CommandBarPopup> bars = new Dictionary<CommandBar, CommandBarPopup>();
 
 		/// <summary>Makes the command "ProgID.Name" of the add-in.</summary>
 		public Command AddNamedCommand(AddIn AddInInstance, string Name, string ButtonText, string Tooltip, bool MSOButton, int Bitmap, ref object[] ContextUIGUIDs, int vsCommandDisabledFlagsValue)
@@ -86,13 +87,26 @@ namespace EnvDTE
 			return command;
 		}
 
-		/// <summary>Puts a popup of that name at the 1-based position of the parent bar and returns the popup's bar.</summary>
+		/// <summary>Puts a popup of that name at the 1-based position of the parent bar and returns the popup's bar.
+		/// The bar is permanent: it stays, and its name is taken, until RemoveCommandBar.</summary>
 		public CommandBar AddCommandBar(string Name, vsCommandBarType Type, CommandBar CommandBarParent, int Position)
 		{
+			foreach (CommandBar bar in bars.Keys)
+				if (bar.Name == Name)
+					throw new ArgumentException("A command bar named " + Name + " is already there");
 			CommandBarPopup popup = (CommandBarPopup)CommandBarParent.Controls.Add(MsoControlType.msoControlPopup, null, null, Position, false);
 			popup.Caption = Name;
 			popup.CommandBar.Name = Name;
+			bars.Add(popup.CommandBar, popup);
 			return popup.CommandBar;
+		}
+
+		/// <summary>Removes a bar that AddCommandBar made, with the popup that opens it.</summary>
+		public void RemoveCommandBar(object CommandBar)
+		{
+			CommandBarPopup popup = bars[(CommandBar)CommandBar];
+			popup.Parent.Remove(popup);
+			bars.Remove(popup.CommandBar);
 		}
 
 		internal void Remove(Command command)

@@ -86,6 +86,9 @@ namespace ABDAddin.Tests
 
 			Assert.Empty(dte.Commands);
 			Assert.Empty(dte.CommandBars["Project"].Controls);
+			Assert.Empty(dte.CommandBars["Solution"].Controls);
+			Host.Load(dte);
+			Assert.Equal(new[] { menu[0], menu[2], menu[1] }, Captions(Assert.IsType<CommandBarPopup>(Assert.Single(dte.CommandBars["Solution"].Controls)).CommandBar));
 		}
 
 		[Fact]
@@ -95,9 +98,9 @@ namespace ABDAddin.Tests
 
 			Host.Run(connect, "SetDependencies");
 
-			Assert.Equal(new[] { @"Util\Util.vcproj" }, Required("App"));
-			Assert.Equal(new[] { @"Core\Core.vcproj" }, Required("Util"));
-			Assert.Empty(Required("Core"));
+			Assert.Equal(new[] { @"Demo Util\Demo Util.vcproj" }, Required("App"));
+			Assert.Equal(new[] { @"Demo.Core\Demo.Core.vcproj" }, Required("Demo Util"));
+			Assert.Empty(Required("Demo.Core"));
 		}
 
 		[Theory]
@@ -109,11 +112,12 @@ namespace ABDAddin.Tests
 
 			Host.Run(connect, "ProjectsGraphs");
 
-			string[] projects = { "App", "Util", "Core" };
+			string[] projects = { "App", "Demo Util", "Demo.Core" };
 			string[] graphs = projects.SelectMany(p => new[] { p + "_ExtLibGraph.png", p + "_RequiredBy.png" }).ToArray();
 			string[] html = pages == "True" ? projects.Select(p => p + "_ExtLibGraph.html").ToArray() : new string[0];
 			Assert.Equal(graphs.Concat(html).OrderBy(f => f, StringComparer.Ordinal), Graphs());
 			Assert.Equal(html.Select(f => Path.Combine(folder, f)), dte.ItemOperations.Navigated);
+			Assert.All(html, f => Assert.Contains("<img src=\"" + Path.ChangeExtension(f, ".png") + "\"", File.ReadAllText(Path.Combine(folder, f))));
 		}
 
 		[Theory]
@@ -121,12 +125,12 @@ namespace ABDAddin.Tests
 		[InlineData("SingleProjectGraphClassView")]
 		public void ProjectGraphDrawsTheSelectedProjectOnly(string command)
 		{
-			Host.Select(dte, "Util");
+			Host.Select(dte, "Demo Util");
 
 			Host.Run(connect, command);
 
-			Assert.Equal(new[] { "Util_ExtLibGraph.html", "Util_ExtLibGraph.png", "Util_RequiredBy.png" }, Graphs());
-			Assert.Equal(new[] { Path.Combine(folder, "Util_ExtLibGraph.html") }, dte.ItemOperations.Navigated);
+			Assert.Equal(new[] { "Demo Util_ExtLibGraph.html", "Demo Util_ExtLibGraph.png", "Demo Util_RequiredBy.png" }, Graphs());
+			Assert.Equal(new[] { Path.Combine(folder, "Demo Util_ExtLibGraph.html") }, dte.ItemOperations.Navigated);
 		}
 
 		[Fact]
@@ -137,9 +141,9 @@ namespace ABDAddin.Tests
 			Assert.Equal(new[] { "Demo_sln.html", "Demo_sln.png" }, Graphs());
 			Assert.Equal(new[] { Path.Combine(folder, "Demo_sln.html") }, dte.ItemOperations.Navigated);
 			string graph = File.ReadAllText(Path.Combine(folder, "fullgraph.txt"));
-			Assert.Contains("App -> Util", graph);
-			Assert.Contains("Util -> Core", graph);
-			Assert.DoesNotContain("App -> Core", graph);
+			Assert.Contains("\"App\" -> \"Demo Util\"", graph);
+			Assert.Contains("\"Demo Util\" -> \"Demo.Core\"", graph);
+			Assert.DoesNotContain("\"App\" -> \"Demo.Core\"", graph);
 		}
 
 		[Fact]
@@ -149,7 +153,7 @@ namespace ABDAddin.Tests
 
 			Host.Run(connect, "SetDependencies");
 
-			Assert.Equal(new[] { @"Core\Core.vcproj" }, Required("App"));
+			Assert.Equal(new[] { @"Demo.Core\Demo.Core.vcproj" }, Required("App"));
 		}
 
 		[Fact]

@@ -275,9 +275,9 @@ namespace ABDAddin
 						while ( ( read_line = LibRead.ReadLine()) != null)
 						{
 							string tosplit = read_line;
-							char[] sep={' ' , ';'};
+							string sep="[ ;](?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"; //a space or ';' outside quotes
 
-							string[] libs = tosplit.Split(sep);
+							string[] libs = System.Text.RegularExpressions.Regex.Split(tosplit, sep);
 							ticket.dependencies = libs;
 
 							int cmp_len = libs.Length;
@@ -287,8 +287,8 @@ namespace ABDAddin
 							{
 								if (cmp.Length != 0)
 								{
-									int len = cmp.Length - 4;
-									string newcmp = cmp.Substring(0, len);
+									int len = cmp.Trim('"').Length - 4;
+									string newcmp = cmp.Trim('"').Substring(0, len);
 									ticket.dependencies[j] = newcmp;
 								}
 								++j;
@@ -436,17 +436,17 @@ namespace ABDAddin
 					{
 						if (l.children == null)
 						{
-							GraphFile.WriteLine(l.name + " [shape=box,color=green];");
+							GraphFile.WriteLine("\"" + l.name + "\" [shape=box,color=green];");
 						}
 						else
 						{
-							GraphFile.WriteLine(l.name + " [shape=box,style=filled,color=green];");
+							GraphFile.WriteLine("\"" + l.name + "\" [shape=box,style=filled,color=green];");
 						}
 						nameCmp = nameCmp + "\"" + l.name + "\";";
 					}
 					else
 					{
-						GraphFile.WriteLine(l.name + " [shape=box,style=filled,color=hotpink1];");
+						GraphFile.WriteLine("\"" + l.name + "\" [shape=box,style=filled,color=hotpink1];");
 					}
 
 					if (l.realDepends != null)
@@ -455,8 +455,8 @@ namespace ABDAddin
 						{
 							if (lb != null)
 							{
-								GraphFile.WriteLine(lb.name + " [shape=box,style=filled,color=hotpink1];");
-								GraphFile.WriteLine(l.name + " -> " + lb.name);
+								GraphFile.WriteLine("\"" + lb.name + "\" [shape=box,style=filled,color=hotpink1];");
+								GraphFile.WriteLine("\"" + l.name + "\" -> \"" + lb.name + "\"");
 								lb.processFullGraph(GraphFile, ref nameList);
 							}
 						}
@@ -529,7 +529,7 @@ namespace ABDAddin
 				"<br><br><center>");
 
 			HTMLFile.WriteLine("<h2> Build Dependencies Graph for " + name + "</h2>");
-			HTMLFile.WriteLine("<img src=" + pngFileName + ".png border=0>"
+			HTMLFile.WriteLine("<img src=\"" + pngFileName + ".png\" border=0>"
 				+ "<br>");
 
 			HTMLFile.WriteLine("</center>" +

@@ -274,7 +274,7 @@ namespace ABDAddin
 					{
 						if (child.realDepends == null)
 						{
-							GraphFile.WriteLine(child.name + " [shape=box,color=SteelBlue1];");
+							GraphFile.WriteLine("\"" + child.name + "\" [shape=box,color=SteelBlue1];");
 						}
 						else
 						{
@@ -285,18 +285,18 @@ namespace ABDAddin
 								if (lib != null)
 								{
 									hasDepends = true;
-									GraphFile.WriteLine(child.name + " [shape=box,style=filled,color=hotpink1];");
+									GraphFile.WriteLine("\"" + child.name + "\" [shape=box,style=filled,color=hotpink1];");
 									break;
 								}
 							}
 
 							if (!hasDepends)
 							{
-								GraphFile.WriteLine(child.name + " [shape=box,color=SteelBlue1];");
+								GraphFile.WriteLine("\"" + child.name + "\" [shape=box,color=SteelBlue1];");
 							}
 						}
 
-						GraphFile.WriteLine(this.name + " -> " + child.name);
+						GraphFile.WriteLine("\"" + this.name + "\" -> \"" + child.name + "\"");
 						child.processFullGraph(GraphFile, ref nameList);
 					}
 				}
@@ -325,7 +325,7 @@ namespace ABDAddin
 
 			GraphFile = System.IO.File.CreateText( full_filename );
 			GraphFile.WriteLine("digraph G {");
-			GraphFile.WriteLine(this.name + " [shape=box,style=filled,color=olivedrab1];");
+			GraphFile.WriteLine("\"" + this.name + "\" [shape=box,style=filled,color=olivedrab1];");
 
 			if (this.dependencies == null)
 			{
@@ -342,8 +342,8 @@ namespace ABDAddin
 					{
 						if (lb.name == cmp)
 						{
-							GraphFile.WriteLine(cmp + " [shape=box,style=filled,color=hotpink1];");
-							GraphFile.WriteLine(this.name + " -> " + cmp);
+							GraphFile.WriteLine("\"" + cmp + "\" [shape=box,style=filled,color=hotpink1];");
+							GraphFile.WriteLine("\"" + this.name + "\" -> \"" + cmp + "\"");
 							found = true;
 							break;
 						}
@@ -352,7 +352,7 @@ namespace ABDAddin
 
 				if (!found)
 				{
-					GraphFile.WriteLine(this.name + " -> " + cmp);
+					GraphFile.WriteLine("\"" + this.name + "\" -> \"" + cmp + "\"");
 				}
 			}
 			GraphFile.WriteLine("}");
@@ -386,7 +386,7 @@ namespace ABDAddin
 
 			GraphFile = System.IO.File.CreateText( full_filename );
 			GraphFile.WriteLine("digraph G {");
-			GraphFile.WriteLine(this.name + " [shape=box,style=filled,color=LawnGreen];");
+			GraphFile.WriteLine("\"" + this.name + "\" [shape=box,style=filled,color=LawnGreen];");
 
 			if (this.realDepends != null)
 			{
@@ -397,7 +397,7 @@ namespace ABDAddin
 				{
 					if (child != null)
 					{
-						GraphFile.WriteLine(child.name + " [shape=box,style=filled,color=hotpink1];");
+						GraphFile.WriteLine("\"" + child.name + "\" [shape=box,style=filled,color=hotpink1];");
 						child.createGraph(GraphFile, @name, ref nameList, false);
 						cmp = cmp + "\"" + child.name + "\";";
 					}
@@ -424,7 +424,7 @@ namespace ABDAddin
 
 		public void createGraph( StreamWriter GraphFile, string parentName, ref string[] nameList, bool create )
 		{
-			GraphFile.WriteLine(parentName + " -> " + name);
+			GraphFile.WriteLine("\"" + parentName + "\" -> \"" + name + "\"");
 
 			if (this.realDepends == null)
 			{
@@ -457,7 +457,7 @@ namespace ABDAddin
 
 				if ( create == true )
 				{
-					GraphFile.WriteLine(this.name + " [shape=box,style=filled,color=bisque];");
+					GraphFile.WriteLine("\"" + this.name + "\" [shape=box,style=filled,color=bisque];");
 				}
 
 				if (this.realDepends != null)
@@ -491,7 +491,7 @@ namespace ABDAddin
 
 			GraphFile = System.IO.File.CreateText( full_filename );
 			GraphFile.WriteLine("digraph G {");
-			GraphFile.WriteLine(this.name + " [shape=box,style=filled,color=hotpink1];");
+			GraphFile.WriteLine("\"" + this.name + "\" [shape=box,style=filled,color=hotpink1];");
 
 			if (this.parents != null)
 			{
@@ -499,8 +499,8 @@ namespace ABDAddin
 				{
 					if (parent != null)
 					{
-						GraphFile.WriteLine(parent.name + " [shape=box,style=filled,color=LawnGreen];");
-						GraphFile.WriteLine(parent.name + " -> " + name);
+						GraphFile.WriteLine("\"" + parent.name + "\" [shape=box,style=filled,color=LawnGreen];");
+						GraphFile.WriteLine("\"" + parent.name + "\" -> \"" + name + "\"");
 					}
 				}
 			}
