@@ -287,8 +287,9 @@ namespace ABDAddin
 							{
 								if (cmp.Length != 0)
 								{
-									int len = cmp.Trim('"').Length - 4;
-									string newcmp = cmp.Trim('"').Substring(0, len);
+									string lib = cmp.Trim('"');
+									int len = lib.Length - 4;
+									string newcmp = lib.Substring(0, len);
 									ticket.dependencies[j] = newcmp;
 								}
 								++j;
