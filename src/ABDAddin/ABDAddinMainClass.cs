@@ -50,7 +50,7 @@ namespace ABDAddin
 
 						bool createHTML = bool.Parse( 
 							RegistryData.getLocalMachineRegistryValue( 
-							@"SOFTWARE\Microsoft\VisualStudio\7.1\AddIns\ABDAddin.Connect\Options\Addins\ABDAddin", "ProjectsGraphs", "false"));
+							RegistryData.REGISTRY_KEY, "ProjectsGraphs", "false"));
 
 						if ( createHTML == true )
 						{
@@ -173,7 +173,7 @@ namespace ABDAddin
 		private void processDependencies()
 		{
 			string regOutputPath=RegistryData.getLocalMachineRegistryValue( 
-				@"SOFTWARE\Microsoft\VisualStudio\7.1\AddIns\ABDAddin.Connect\Options\Addins\ABDAddin",
+				RegistryData.REGISTRY_KEY,
 				"OutputPath","{SolutionPath}");
 
 			if (regOutputPath=="{SolutionPath}")
@@ -227,7 +227,7 @@ namespace ABDAddin
 				IVCCollection confs = vp.Configurations as IVCCollection;
 
 				string configuration = RegistryData.getLocalMachineRegistryValue( 
-					@"SOFTWARE\Microsoft\VisualStudio\7.1\AddIns\ABDAddin.Connect\Options\Addins\ABDAddin",
+					RegistryData.REGISTRY_KEY,
 					"Configuration", "Release|Win32");
 				VCConfiguration rel;
 
