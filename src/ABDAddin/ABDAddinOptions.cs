@@ -190,9 +190,9 @@ namespace ABDAddin{
 		#region events
 		protected override void OnLoad(EventArgs e)
 		{
-			edtConfiguration.Text=RegistryData.getLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "Configuration", "Release|Win32");
-			edtOutputPath.Text=RegistryData.getLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "OutputPath", "{SolutionPath}");
-			chkProjectsGraphs.Checked=Boolean.Parse(RegistryData.getLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "ProjectsGraphs", "false"));
+			edtConfiguration.Text=RegistryData.getLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "Configuration", "Release|Win32");
+			edtOutputPath.Text=RegistryData.getLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "OutputPath", "{SolutionPath}");
+			chkProjectsGraphs.Checked=Boolean.Parse(RegistryData.getLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "ProjectsGraphs", "false"));
 
 		}
 
@@ -225,9 +225,9 @@ namespace ABDAddin{
 		#region for internal use only
 		private void saveData()
 		{
-			RegistryData.setLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "Configuration", edtConfiguration.Text);
-			RegistryData.setLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "OutputPath", edtOutputPath.Text);
-			RegistryData.setLocalMachineRegistryValue(@RegistryData.REGISTRY_KEY, "ProjectsGraphs", chkProjectsGraphs.Checked.ToString());
+			RegistryData.setLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "Configuration", edtConfiguration.Text);
+			RegistryData.setLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "OutputPath", edtOutputPath.Text);
+			RegistryData.setLocalMachineRegistryValue(RegistryData.REGISTRY_KEY, "ProjectsGraphs", chkProjectsGraphs.Checked.ToString());
 		}
 
 		#endregion for internal use only

@@ -398,7 +398,7 @@ namespace ABDAddin
 					if (child != null)
 					{
 						GraphFile.WriteLine("\"" + child.name + "\" [shape=box,style=filled,color=hotpink1];");
-						child.createGraph(GraphFile, @name, ref nameList, false);
+						child.createGraph(GraphFile, name, ref nameList, false);
 						cmp = cmp + "\"" + child.name + "\";";
 					}
 				}
@@ -467,7 +467,7 @@ namespace ABDAddin
 					{
 						if (child != null)
 						{
-							child.createGraph(GraphFile, @name, ref nameList, true);
+							child.createGraph(GraphFile, name, ref nameList, true);
 							cmp = cmp + "\"" + child.name + "\";";
 						}
 					}
