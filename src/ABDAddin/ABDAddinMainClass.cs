@@ -274,13 +274,11 @@ namespace ABDAddin
 
 						while ( ( read_line = LibRead.ReadLine()) != null)
 						{
-							string tosplit = read_line;
 							string sep="[ ;](?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"; //a space or ';' outside quotes
 
-							string[] libs = System.Text.RegularExpressions.Regex.Split(tosplit, sep);
+							string[] libs = System.Text.RegularExpressions.Regex.Split(read_line, sep);
 							ticket.dependencies = libs;
 
-							int cmp_len = libs.Length;
 							int j = 0;
 
 							foreach (string cmp in libs)

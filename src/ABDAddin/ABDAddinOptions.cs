@@ -211,8 +211,7 @@ namespace ABDAddin{
 
 			if (result==DialogResult.OK)
 			{
-				string sDirectory=dlg.SelectedPath;
-				edtOutputPath.Text=sDirectory;
+				edtOutputPath.Text=dlg.SelectedPath;
 			}
 		}
 

@@ -163,7 +163,7 @@ namespace ABDAddin{
 					(commandName == "ABDAddin.Connect.SingleProjectGraphClassView") ||
 					(commandName == "ABDAddin.Connect.SolutionGraph") ||
 					(commandName == "ABDAddin.Connect.SetDependencies"))
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+					status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 			}
 		}
 
@@ -241,8 +241,7 @@ namespace ABDAddin{
 		private Array getSelectedItems(_DTE dte,String windowKind)
 		{
 			EnvDTE.Window window=dte.Windows.Item(windowKind);
-			Array selectedItems = ((UIHierarchy)window.Object).SelectedItems as Array;
-			return selectedItems;
+			return ((UIHierarchy)window.Object).SelectedItems as Array;
 		}
 
 		public static String getSelectedItems(_DTE dte)
