@@ -191,9 +191,9 @@ namespace ABDAddin
 
 			dte.StatusBar.Text = "PROCESSING LINKED LIB DEPENDENCIES";
 
-			Projects p1 = dte.Solution.Projects;
+			Projects projects = dte.Solution.Projects;
 
-			int count = p1.Count;
+			int count = projects.Count;
 
 			allLib = new LibClass[count];
 
@@ -207,7 +207,7 @@ namespace ABDAddin
 
 				LibFile = System.IO.File.CreateText( full_filename );
 
-				Project p = p1.Item(i);
+				Project p = projects.Item(i);
 
 				VCProject vp = p.Object as VCProject;
 
@@ -219,21 +219,21 @@ namespace ABDAddin
 					continue;
 				}
 
-				LibClass ticket = new LibClass();
+				LibClass projectLib = new LibClass();
 
-				ticket.name = vp.ItemName;
-				ticket.uniq_name = p.UniqueName;
+				projectLib.name = vp.ItemName;
+				projectLib.uniq_name = p.UniqueName;
 
 				IVCCollection confs = vp.Configurations as IVCCollection;
 
 				string configuration = RegistryData.getLocalMachineRegistryValue( 
 					RegistryData.REGISTRY_KEY,
 					"Configuration", "Release|Win32");
-				VCConfiguration rel;
+				VCConfiguration conf;
 
 				try
 				{
-					rel = confs.Item(configuration) as VCConfiguration;
+					conf = confs.Item(configuration) as VCConfiguration;
 				}
 				catch( Exception  e)
 				{
@@ -244,7 +244,7 @@ namespace ABDAddin
 					continue;
 				}
 
-				IVCCollection tools = rel.Tools as IVCCollection;
+				IVCCollection tools = conf.Tools as IVCCollection;
 
 				VCLinkerTool link = tools.Item("VCLinkerTool") as VCLinkerTool;
 
@@ -263,7 +263,7 @@ namespace ABDAddin
 					LibFile.Flush();
 					LibFile.Close();
 
-					dte.StatusBar.Text = "Processing properties for " + ticket.name;
+					dte.StatusBar.Text = "Processing properties for " + projectLib.name;
 
 
 					if ( System.IO.File.Exists( full_filename ) )
@@ -277,7 +277,7 @@ namespace ABDAddin
 							string sep="[ ;](?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"; //a space or ';' outside quotes
 
 							string[] libs = System.Text.RegularExpressions.Regex.Split(read_line, sep);
-							ticket.dependencies = libs;
+							projectLib.dependencies = libs;
 
 							int j = 0;
 
@@ -288,7 +288,7 @@ namespace ABDAddin
 									string lib = cmp.Trim('"');
 									int len = lib.Length - 4;
 									string newcmp = lib.Substring(0, len);
-									ticket.dependencies[j] = newcmp;
+									projectLib.dependencies[j] = newcmp;
 								}
 								++j;
 							}
@@ -296,7 +296,7 @@ namespace ABDAddin
 						LibRead.Close();
 					}
 
-					allLib[i-1] = ticket;
+					allLib[i-1] = projectLib;
 				}
 			}
 
@@ -329,13 +329,13 @@ namespace ABDAddin
 				return;
 			}
 
-			BuildDependencies d1 = dte.Solution.SolutionBuild.BuildDependencies;
+			BuildDependencies buildDependencies = dte.Solution.SolutionBuild.BuildDependencies;
 
-			int count = d1.Count;
+			int count = buildDependencies.Count;
 
 			for (int i = 1; i <= count; ++i)
 			{
-				BuildDependency bd = d1.Item(i);
+				BuildDependency bd = buildDependencies.Item(i);
 
 				string bd_name = bd.Project.Name;
 
